@@ -625,7 +625,7 @@ namespace HcCSV2XML
 
                        for (int i = 0; i < 10; i ++)
                        {
-                           if (_secList[i] == CHSectionInfo.SectionType.UNDEFINED) break;
+                           if (_secList[i] == CHSectionInfo.SectionType.END) break;
 
                            if ((int)_secList[i] == 0) 
                            {
@@ -714,7 +714,7 @@ namespace HcCSV2XML
                                if (targetDocument.GetError() > 0)
                                {
                                    notError = false;
-                                   if (_CDAErrorLevelManager.Get() == CDAErrorLevelManager.OutputLevel.ERROR)
+                                   if (_CDAErrorLevelManager.Get() == CDAErrorLevelManager.OutputLevel.AlwaysOutput)
                                    {
                                         makeObsoleteCDA = true;
                                           _procLogStream.WriteLine(mdb.GetFieldValue(mdbValues, "KEY1_1") + "," + "CDAデータの作成処理でエラーが発生したが保存した" + ",ERROR数=" + targetDocument.GetError().ToString());

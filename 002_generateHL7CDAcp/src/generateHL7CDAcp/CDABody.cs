@@ -98,7 +98,7 @@ namespace generateHL7CDAcp
 
             HcCDAElement cdaElement2 = new HcCDAElement(_currentTargetNode,
                 this._xmlCDADocument, this._xmlManager, this._nameSpace);
-            cdaElement2.WriteSuperEntry(dPack.GetHcXmlItemInfo(), jlacCode, val, author);
+            cdaElement2.WriteSuperEntry(((HcPrnDataPack)dPack).GetHcXmlItemInfo(), jlacCode, val, author);
             this._errorCount = cdaElement2.GetError();
             this._warnCount = cdaElement2.GetWarn();
             return;

@@ -129,7 +129,7 @@ namespace generateHL7CDAcp
                             {
                                 oryg17Pos = tempRow;
                             }
-                            if (readFieldJob1[tempRow] == "XMLITEM__AUTHORITEM")
+                            if (readFieldJob1[tempRow] == "XMLITEM_AUTHORITEM")
                             {
                                 relq17Pos = tempRow;
                             }

@@ -37,7 +37,7 @@ namespace HcCSV2XML
             string ffileDay = "";                       // ユーザ指定 出力ファイル作成日付
             int execMode = 1;                           // 実行モード
             int dataSplitCount = 1000;                 // 仕分け件数
-            CDAErrorLevelManager.MissingErrorLogLevel missingErrLevel = CDAErrorLevelManager.MissingErrorLogLevel.CHECK_ERROR;
+            CDAErrorLevelManager.MissingErrorLogLevel missingErrLevel = CDAErrorLevelManager.MissingErrorLogLevel.AlwaysError;
 
             string msg = "";            // 変換処理終了時に帰すメッセージ
             int dataFileNameCount = 0;   // 入力ファイルの個数
@@ -565,60 +565,60 @@ namespace HcCSV2XML
                         CHSectionInfo.SectionType[] sections = new CHSectionInfo.SectionType[10];
                         for (int argi = 0; argi < 10; argi++)
                         {
-                            sections[argi] = CHSectionInfo.SectionType.UNKNOWN_SECTION;
+                            sections[argi] = CHSectionInfo.SectionType.END;
                         }
 
                         int numSections = 0;
                         if (sectionCodes[numSections] == "1") // 特定健診
                         {
-                            sections[numSections++] = CHSectionInfo.SectionType.YAB_TOKUTEI;
+                            sections[numSections++] = CHSectionInfo.SectionType.TOKUTEI;
                         }
                         if (sectionCodes[numSections] == "2") // 後期高齢
                         {
-                            sections[numSections++] = CHSectionInfo.SectionType.KOU_KOUKI;
+                            sections[numSections++] = CHSectionInfo.SectionType.KOUIKI;
                         }
                         if (sectionCodes[numSections] == "3") // 妊婦
                         {
-                            sections[numSections++] = CHSectionInfo.SectionType.NINPU;
+                            sections[numSections++] = CHSectionInfo.SectionType.JIGYOSHA;
                         }
                         if (sectionCodes[numSections] == "4") // 眼レ
                         {
-                            sections[numSections++] = CHSectionInfo.SectionType.GAN_TORA;
+                            sections[numSections++] = CHSectionInfo.SectionType.GAKKO;
                         }
                         if (sectionCodes[numSections] == "5") // 歯科
                         {
-                            sections[numSections++] = CHSectionInfo.SectionType.SHI_KOUK;
+                            sections[numSections++] = CHSectionInfo.SectionType.SEIKATSU;
                         }
                         if (sectionCodes[numSections] == "6") // 事業主
                         {
-                            sections[numSections++] = CHSectionInfo.SectionType.JIG_KOKUK;
+                            sections[numSections++] = CHSectionInfo.SectionType.GAN;
                         }
                         if (sectionCodes[numSections] == "7") // 検康センター
                         {
-                            sections[numSections++] = CHSectionInfo.SectionType.KEN_YOUSENTA;
+                            sections[numSections++] = CHSectionInfo.SectionType.KANEN;
                         }
                         if (sectionCodes[numSections] == "8") // そのほか
                         {
-                            sections[numSections++] = CHSectionInfo.SectionType.SONOTA_UNKNOWN;
+                            sections[numSections++] = CHSectionInfo.SectionType.TSUIKA;
                         }
 
                         // 変換テーブルで定義したファイル数と一致する場合だけ変換する
                         if (dataFileNameCount == ctd.GetNumberFiles())
                         {
-                            database = new MDBTable(outFileDirOption, ctd, csvDataDirOption, dataFileName, SkipLines);
+                            database = new MDBTable(outFileDir, ctd, csvDataDir, dataFileName, SkipLines);
 
-                            CDAErrorLevelManager.OutputLevel outputLevel = CDAErrorLevelManager.OutputLevel.ALWAYS_OUTPUT;
+                            CDAErrorLevelManager.OutputLevel outputLevel = CDAErrorLevelManager.OutputLevel.AlwaysOutput;
                             if (inFileprocMode == "1")
                             {
-                                outputLevel = CDAErrorLevelManager.OutputLevel.ALWAYS_OUTPUT;
+                                outputLevel = CDAErrorLevelManager.OutputLevel.AlwaysOutput;
                             }
                             if (inFileprocMode == "2")
                             {
-                                outputLevel = CDAErrorLevelManager.OutputLevel.OUTPUT_NOT_ERROR_ONLY;
+                                outputLevel = CDAErrorLevelManager.OutputLevel.OutputFileOnValid;
                             }
                             if (inFileprocMode == "3")
                             {
-                                outputLevel = CDAErrorLevelManager.OutputLevel.OUTPUT_NEVER;
+                                outputLevel = CDAErrorLevelManager.OutputLevel.NoOutput;
                             }
 
                             // DBに読み込む
