@@ -24,7 +24,7 @@ namespace HcCSV2XML.Tests
                 example = Path.GetDirectoryName(example.TrimEnd('/'));
             }
             example = Path.Combine(example, "001_HcCSV2XML", "example");
-            Dir = Path.Combine(Path.GetTempPath(), "hccsv2xml-" + Guid.NewGuid().ToString("N"));
+            Dir = Path.Combine(BinDir, "work", Guid.NewGuid().ToString("N"));
             foreach (string sub in new[] { "CSV2XM_UserDefs", "CSV2XM_UserFiles" })
             {
                 Directory.CreateDirectory(Path.Combine(Dir, sub));
@@ -93,6 +93,15 @@ namespace HcCSV2XML.Tests
         public static XElement Observation(XDocument doc, string jlac)
         {
             return doc.Descendants(Hl7 + "observation").SingleOrDefault(o => (string)o.Element(Hl7 + "code").Attribute("code") == jlac);
+        }
+
+        // 項目の値（PQ, CD, CO は属性、ST は本文）
+        public static string Value(XDocument doc, string jlac)
+        {
+            XElement obs = Observation(doc, jlac);
+            if (obs == null) return null;
+            XElement value = obs.Element(Hl7 + "value");
+            return (string)value.Attribute("value") ?? (string)value.Attribute("code") ?? (string)value.Attribute("nullFlavor") ?? value.Value;
         }
 
         // 項目が入っているセクションのコード
