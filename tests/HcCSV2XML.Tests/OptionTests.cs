@@ -24,7 +24,7 @@ namespace HcCSV2XML.Tests
             Assert.Contains("変換できなかった JLAC=3F0150000023ZZZ01 Method=Q", console);
 
             ws = new Workspace();
-            File.Delete(ws.Path_("CSV2XM_UserDefs", "JlacMethodConv.csv"));
+            File.Delete(ws.PathOf("CSV2XM_UserDefs", "JlacMethodConv.csv"));
             console = ws.Run("-f", "kihon.csv=1", "kensa.csv");
             Assert.Contains("JLAC１０コードに変換する定義ファイルがない. JLAC=3F0150000023ZZZ01 Method=A", console);
             Assert.Contains("0001,CDAデータの作成処理でエラーが発生した.", ws.ProcessLog());
@@ -57,7 +57,7 @@ namespace HcCSV2XML.Tests
         public void HeaderValuesComeFromOptionsColumnsAndKikanInfo()
         {
             Workspace ws = new Workspace();
-            File.WriteAllText(ws.Path_("CSV2XM_UserDefs", "program.csv"), File.ReadAllText(ws.Path_("CSV2XM_UserDefs", "C2XDTBL.csv")) + "1,31,健診プログラム種別,\n");
+            File.WriteAllText(ws.PathOf("CSV2XM_UserDefs", "program.csv"), File.ReadAllText(ws.PathOf("CSV2XM_UserDefs", "C2XDTBL.csv")) + "1,31,健診プログラム種別,\n");
             // 0002 は健診プログラム種別 030、0003 は健診機関番号なし
             ws.Write("CSV2XM_UserFiles/kihon.csv", "見出し", Workspace.Kihon("0001") + ",", Workspace.Kihon("0002") + ",030", Workspace.Kihon("0003", 11, "", 12, "") + ",");
             ws.Run("-c", "program.csv", "-r", "3", "-p", "020", "-t", "20260501", "-T", "20260502", "-f", "kihon.csv=1", "kensa.csv");
@@ -74,7 +74,7 @@ namespace HcCSV2XML.Tests
 
             // KikanInfo.csv に健診実施機関がなければ、その受診者はエラー
             ws = new Workspace();
-            File.WriteAllLines(ws.Path_("CSV2XM_UserDefs", "KikanInfo.csv"), File.ReadAllLines(ws.Path_("CSV2XM_UserDefs", "KikanInfo.csv")).Where(l => !l.StartsWith("実施機関")));
+            File.WriteAllLines(ws.PathOf("CSV2XM_UserDefs", "KikanInfo.csv"), File.ReadAllLines(ws.PathOf("CSV2XM_UserDefs", "KikanInfo.csv")).Where(l => !l.StartsWith("実施機関")));
             ws.Write("CSV2XM_UserFiles/kihon.csv", "見出し", Workspace.Kihon("0001"), Workspace.Kihon("0003", 11, ""));
             string console = ws.Run("-f", "kihon.csv=1", "kensa.csv");
             Assert.Contains("機関情報初期設定ファイル内の健診機関番号が不正", console);
@@ -85,34 +85,34 @@ namespace HcCSV2XML.Tests
         public void FoldersAndFilesCanBeNamed()
         {
             Workspace ws = new Workspace();
-            Directory.Move(ws.Path_("CSV2XM_UserFiles"), ws.Path_("in"));
-            Directory.Move(ws.Path_("CSV2XM_UserDefs"), ws.Path_("defs"));
-            Directory.CreateDirectory(ws.Path_("sys"));
-            Directory.CreateDirectory(ws.Path_("out"));
+            Directory.Move(ws.PathOf("CSV2XM_UserFiles"), ws.PathOf("in"));
+            Directory.Move(ws.PathOf("CSV2XM_UserDefs"), ws.PathOf("defs"));
+            Directory.CreateDirectory(ws.PathOf("sys"));
+            Directory.CreateDirectory(ws.PathOf("out"));
             foreach (string f in Directory.GetFiles(Path.Combine(Workspace.BinDir, "CSV2XM_SystemFiles")))
             {
-                File.Copy(f, ws.Path_("sys", Path.GetFileName(f).Replace("XMLhc18tab", "master")));
+                File.Copy(f, ws.PathOf("sys", Path.GetFileName(f).Replace("XMLhc18tab", "master")));
             }
             // 拡張項目マスタの項目（握力）と、それを読む変換定義テーブル
-            string[] master = File.ReadAllLines(ws.Path_("sys", "master.csv"));
-            File.WriteAllLines(ws.Path_("sys", "ext.csv"), master.Take(3).Concat(new[] { master[3].Replace("9N001000000000001,身長", "9Z001000000000001,握力").Replace(",cm,", ",kg,") }));
-            File.WriteAllText(ws.Path_("defs", "table.csv"), File.ReadAllText(ws.Path_("defs", "C2XDTBL.csv")) + "2,11,9Z001000000000001,\n");
-            File.WriteAllText(ws.Path_("in", "kensa.csv"), "0001,150,A,38,40,80,140,105,0,6.1,35.5\n");
+            string[] master = File.ReadAllLines(ws.PathOf("sys", "master.csv"));
+            File.WriteAllLines(ws.PathOf("sys", "ext.csv"), master.Take(3).Concat(new[] { master[3].Replace("9N001000000000001,身長", "9Z001000000000001,握力").Replace(",cm,", ",kg,") }));
+            File.WriteAllText(ws.PathOf("defs", "table.csv"), File.ReadAllText(ws.PathOf("defs", "C2XDTBL.csv")) + "2,11,9Z001000000000001,\n");
+            File.WriteAllText(ws.PathOf("in", "kensa.csv"), "0001,150,A,38,40,80,140,105,0,6.1,35.5\n");
 
-            ws.Run("-u", ws.Path_("in"), "-d", ws.Path_("defs"), "-e", ws.Path_("sys"), "-o", ws.Path_("out"),
+            ws.Run("-u", ws.PathOf("in"), "-d", ws.PathOf("defs"), "-e", ws.PathOf("sys"), "-o", ws.PathOf("out"),
                 "-c", "table.csv", "-i", "master.csv", "-j", "ext.csv", "-f", "kihon.csv=1", "kensa.csv");
-            string[] written = Directory.GetFiles(ws.Path_("out", "HL7"));
+            string[] written = Directory.GetFiles(ws.PathOf("out", "HL7"));
             Assert.Equal(3, written.Length);
             XDocument doc = XDocument.Load(written.Single(f => f.Contains("_0001_")));
             Assert.Equal("35.5", Workspace.Value(doc, "9Z001000000000001"));
             Assert.False(Directory.Exists(ws.Output()));
 
             // -O は出力フォルダを空にして作り直す
-            File.WriteAllText(ws.Path_("out", "old.txt"), "");
-            ws.Run("-u", ws.Path_("in"), "-d", ws.Path_("defs"), "-e", ws.Path_("sys"), "-O", ws.Path_("out"),
+            File.WriteAllText(ws.PathOf("out", "old.txt"), "");
+            ws.Run("-u", ws.PathOf("in"), "-d", ws.PathOf("defs"), "-e", ws.PathOf("sys"), "-O", ws.PathOf("out"),
                 "-c", "table.csv", "-i", "master.csv", "-j", "ext.csv", "-f", "kihon.csv=1", "kensa.csv");
-            Assert.False(File.Exists(ws.Path_("out", "old.txt")));
-            Assert.Equal(3, Directory.GetFiles(ws.Path_("out", "HL7")).Length);
+            Assert.False(File.Exists(ws.PathOf("out", "old.txt")));
+            Assert.Equal(3, Directory.GetFiles(ws.PathOf("out", "HL7")).Length);
         }
     }
 }

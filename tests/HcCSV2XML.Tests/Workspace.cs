@@ -35,12 +35,12 @@ namespace HcCSV2XML.Tests
             }
         }
 
-        public string Path_(params string[] parts) { return Path.Combine(new[] { Dir }.Concat(parts).ToArray()); }
+        public string PathOf(params string[] parts) { return Path.Combine(new[] { Dir }.Concat(parts).ToArray()); }
 
         public void Write(string relativePath, params string[] lines)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path_(relativePath)));
-            File.WriteAllText(Path_(relativePath), string.Join("\n", lines) + "\n");
+            Directory.CreateDirectory(Path.GetDirectoryName(PathOf(relativePath)));
+            File.WriteAllText(PathOf(relativePath), string.Join("\n", lines) + "\n");
         }
 
         // kihon.csv の 0001 の行を元に、列（１から）を置き換えた行
@@ -73,7 +73,7 @@ namespace HcCSV2XML.Tests
             return Console;
         }
 
-        public string Output(params string[] parts) { return Path_(new[] { "CSV2XM_UserOutput" }.Concat(parts).ToArray()); }
+        public string Output(params string[] parts) { return PathOf(new[] { "CSV2XM_UserOutput" }.Concat(parts).ToArray()); }
 
         public string[] XmlFiles()
         {
