@@ -47,7 +47,6 @@ namespace HcCSV2XML
                     _defTable.Rows.Add(row);
 
                     int file = int.Parse((string)row["FILE"]);
-                    int.Parse((string)row["COLUMN"]);
                     _numFiles = Math.Max(_numFiles, file);
                     string key = row["KEY"] as string;
                     if (key != null && key.Length > 0)
