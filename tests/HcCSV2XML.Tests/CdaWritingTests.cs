@@ -150,6 +150,12 @@ namespace HcCSV2XML.Tests
             Assert.Equal("01990", Workspace.SectionOf(ws.Xml("0001"), "3D046000001906202"));   // 空腹時血糖あり
             Assert.Equal("01010", Workspace.SectionOf(ws.Xml("0002"), "3D046000001906202"));   // 空腹時血糖は未実施
             Assert.Equal("01010", Workspace.SectionOf(ws.Xml("0002"), "9A110160700000011"));   // -R なし
+
+            // -s は指定した順に使う
+            ws = new Workspace();
+            ws.Run("-s", "2", "-s", "1", "-f", "kihon.csv=1", "kensa.csv");
+            Assert.Equal("01020", Workspace.SectionOf(ws.Xml("0001"), "9N001000000000001"));
+            Assert.Equal("01010", Workspace.SectionOf(ws.Xml("0001"), "9N016160100000001"));
         }
 
         [Fact]

@@ -29,6 +29,14 @@ namespace HcCSV2XML.Tests
             Assert.Contains("JLAC１０コードに変換する定義ファイルがない. JLAC=3F0150000023ZZZ01 Method=A", console);
             Assert.Contains("0001,CDAデータの作成処理でエラーが発生した.", ws.ProcessLog());
             Assert.Empty(ws.XmlFiles());
+
+            // 変換できなかった受診者（0002）の値や行番号は次の受診者に残らない
+            ws = new Workspace();
+            File.AppendAllText(ws.PathOf("CSV2XM_UserDefs", "JlacMethodConv.csv"), "3F0150000023ZZZ01,Q,2710000000000000\n");
+            ws.Run("-f", "kihon.csv=1", "kensa.csv");
+            Assert.Contains("0002,CDAデータの作成処理でエラーが発生した.", ws.ProcessLog());
+            Assert.Equal("165.0", Workspace.Value(ws.Xml("0003"), "9N001000000000001"));
+            Assert.Contains("W,0003,000003,受診券番号がない", ws.ErrorLog());
         }
 
         [Fact]

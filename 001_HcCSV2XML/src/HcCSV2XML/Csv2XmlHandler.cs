@@ -475,6 +475,7 @@ namespace HcCSV2XML
                       {
                           // 健診コードの指定がない場合は "000" とする
                           serviceCode = "000";
+                          ((HcgPrnCommonDataPack)prnDataPack).SetServiceCode(serviceCode);
                       }
                       else
                       {
@@ -682,7 +683,7 @@ namespace HcCSV2XML
                         makeObsoleteCDA = false;
                     }
 
-                    targetDocument.GetError();
+                    targetDocument?.GetError();
                     
                     //////////////////////////// 変換ここまで
 
@@ -698,8 +699,6 @@ namespace HcCSV2XML
                                + "_"
                                + mdb.GetFieldValue(mdbValues, "KEY1_1")
                                + "_" + ((HcgPrnCommonDataPack)prnDataPack).GetHokenNo();
-
-                           line++;
 
 
 
@@ -762,7 +761,8 @@ namespace HcCSV2XML
                                _errorFilesCounter += 1;
                             }
                        }
-                    
+                    }
+
                        // cleanup
                        try
                        {
@@ -777,7 +777,7 @@ namespace HcCSV2XML
                            _procLogStream.WriteLine(mdb.GetFieldValue(mdbValues, "KEY1_1") + "," + "CDAデータ変換後の後始末処理でエラーが致命的エラーが発生した.");
 
                        }
-                    }
+                       line++;
                   }   // while (reader.Read())
 
                
@@ -824,6 +824,10 @@ namespace HcCSV2XML
               {
                  cn.Close();
                  cn = null;
+              }
+              if (_procLogStream != null)
+              {
+                 _procLogStream.Close();
               }
            }
         } // ConvertCSV2XMLs

@@ -98,7 +98,7 @@ namespace HcCSV2XML
         // 変換定義テーブルと同じフォルダに JlacMethodConv.csv があれば検査手法の変換表を返す
         public JlacMethodConverter GetJlacMethodConvTable()
         {
-            string convPath = Path.GetDirectoryName(_path) + "\\JlacMethodConv.csv";
+            string convPath = Path.Combine(Path.GetDirectoryName(_path), "JlacMethodConv.csv");
             if (!File.Exists(convPath))
             {
                 return null;

@@ -569,37 +569,40 @@ namespace HcCSV2XML
                         }
 
                         int numSections = 0;
-                        if (sectionCodes[numSections] == "1") // 特定健診
+                        while (numSections < numSectionCode) // 指定順に並べる
                         {
-                            sections[numSections++] = CHSectionInfo.SectionType.TOKUTEI;
-                        }
-                        if (sectionCodes[numSections] == "2") // 後期高齢
-                        {
-                            sections[numSections++] = CHSectionInfo.SectionType.KOUIKI;
-                        }
-                        if (sectionCodes[numSections] == "3") // 妊婦
-                        {
-                            sections[numSections++] = CHSectionInfo.SectionType.JIGYOSHA;
-                        }
-                        if (sectionCodes[numSections] == "4") // 眼レ
-                        {
-                            sections[numSections++] = CHSectionInfo.SectionType.GAKKO;
-                        }
-                        if (sectionCodes[numSections] == "5") // 歯科
-                        {
-                            sections[numSections++] = CHSectionInfo.SectionType.SEIKATSU;
-                        }
-                        if (sectionCodes[numSections] == "6") // 事業主
-                        {
-                            sections[numSections++] = CHSectionInfo.SectionType.GAN;
-                        }
-                        if (sectionCodes[numSections] == "7") // 検康センター
-                        {
-                            sections[numSections++] = CHSectionInfo.SectionType.KANEN;
-                        }
-                        if (sectionCodes[numSections] == "8") // そのほか
-                        {
-                            sections[numSections++] = CHSectionInfo.SectionType.TSUIKA;
+                            if (sectionCodes[numSections] == "1") // 特定健診
+                            {
+                                sections[numSections++] = CHSectionInfo.SectionType.TOKUTEI;
+                            }
+                            if (sectionCodes[numSections] == "2") // 後期高齢
+                            {
+                                sections[numSections++] = CHSectionInfo.SectionType.KOUIKI;
+                            }
+                            if (sectionCodes[numSections] == "3") // 妊婦
+                            {
+                                sections[numSections++] = CHSectionInfo.SectionType.JIGYOSHA;
+                            }
+                            if (sectionCodes[numSections] == "4") // 眼レ
+                            {
+                                sections[numSections++] = CHSectionInfo.SectionType.GAKKO;
+                            }
+                            if (sectionCodes[numSections] == "5") // 歯科
+                            {
+                                sections[numSections++] = CHSectionInfo.SectionType.SEIKATSU;
+                            }
+                            if (sectionCodes[numSections] == "6") // 事業主
+                            {
+                                sections[numSections++] = CHSectionInfo.SectionType.GAN;
+                            }
+                            if (sectionCodes[numSections] == "7") // 検康センター
+                            {
+                                sections[numSections++] = CHSectionInfo.SectionType.KANEN;
+                            }
+                            if (sectionCodes[numSections] == "8") // そのほか
+                            {
+                                sections[numSections++] = CHSectionInfo.SectionType.TSUIKA;
+                            }
                         }
 
                         // 変換テーブルで定義したファイル数と一致する場合だけ変換する
