@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Xml;
+using generateHL7CDAcp;
 using System.Linq;
 using System.Xml.Linq;
 using Xunit;
@@ -95,6 +98,13 @@ namespace HcCSV2XML.Tests
                     Assert.Empty(ws.XmlFiles());
                 }
             }
+
+            // 実施日と受診券有効期限は YYYYMMDD の日付
+            Workspace dates = new Workspace();
+            dates.Write("CSV2XM_UserFiles/kihon.csv", "見出し", Workspace.Kihon("0001", 10, "20261340", 16, "20270231"));
+            dates.Run("-f", "kihon.csv=1", "kensa.csv");
+            Assert.Contains("E,0001,000001,サービス実施日付形式が不正", dates.ErrorLog());
+            Assert.Contains("E,0001,,受診券の期限日付の形式が不正", dates.ErrorLog());
         }
 
         [Fact]
@@ -156,6 +166,19 @@ namespace HcCSV2XML.Tests
             ws.Run("-s", "2", "-s", "1", "-f", "kihon.csv=1", "kensa.csv");
             Assert.Equal("01020", Workspace.SectionOf(ws.Xml("0001"), "9N001000000000001"));
             Assert.Equal("01010", Workspace.SectionOf(ws.Xml("0001"), "9N016160100000001"));
+        }
+
+        [Fact]
+        public void SectionsGoIntoAStructuredBodyThatIsAlreadyThere()
+        {
+            string defs = new Workspace().PathOf("CSV2XM_UserDefs");
+            HcCDAHandler handler = new HcCDAHandler(Path.Combine(Workspace.BinDir, "CSV2XM_SystemFiles", "CDAtemplate-hc18.xml"), defs, "XMLhc18tab.csv", "XMLhc18ext.csv");
+            handler.SetNormalizedInfo(defs, "ITEMBasicInfo.csv");
+            XmlDocument doc = (XmlDocument)handler.GetTemplate().GetCDATemplate().Clone();
+            XmlNamespaceManager ns = handler.GetTemplate().GetNameSpaceManager();
+            doc.SelectSingleNode("/hl7:ClinicalDocument/hl7:component", ns).AppendChild(doc.CreateElement("structuredBody", Workspace.Hl7.NamespaceName));
+            new CDABody(handler.GetTemplate(), doc).Append("01010", "9N001000000000001", "170.5", handler.GetPrnDataPack());
+            Assert.NotNull(doc.SelectSingleNode("/hl7:ClinicalDocument/hl7:component/hl7:structuredBody/hl7:component/hl7:section", ns));
         }
 
         [Fact]

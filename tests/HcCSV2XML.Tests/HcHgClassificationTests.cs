@@ -31,6 +31,12 @@ namespace HcCSV2XML.Tests
             c = Make("1", 52, 0f, "2");                                   // 腹囲がない
             Assert.Equal(4, c.JudgeMetabo());
             Assert.Equal(4, c.JudgeHgClass());
+
+            c = Make("1", 52, 90.5f, "2");                                // ＨＤＬがない
+            c.setQAnswer("2", "2", "2", "2");
+            c.setLabo(90, 5.8f, 100, 0);
+            Assert.Equal(4, c.JudgeMetabo());
+            Assert.Equal(4, c.JudgeHgClass());
         }
     }
 }

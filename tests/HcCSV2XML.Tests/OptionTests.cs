@@ -1,4 +1,5 @@
 using System.IO;
+using generateHL7CDAcp;
 using System.Linq;
 using System.Xml.Linq;
 using Xunit;
@@ -18,6 +19,7 @@ namespace HcCSV2XML.Tests
         public void LocalMethodCodesAreConvertedToJlacMethods()
         {
             Workspace ws = new Workspace();
+            File.AppendAllText(ws.PathOf("CSV2XM_UserDefs", "JlacMethodConv.csv"), "\n");   // 空行は読み飛ばす
             string console = ws.Run("-f", "kihon.csv=1", "kensa.csv");
             Assert.Equal("150", Workspace.Value(ws.Xml("0001"), "3F015000002327101"));   // A → 271
             Assert.Equal("90", Workspace.Value(ws.Xml("0002"), "3F015000002399901"));    // Q は変換表にない → 999
@@ -59,6 +61,18 @@ namespace HcCSV2XML.Tests
             Assert.Equal("119", (string)Range(woman, "3F077000002327101", "high").Attribute("value"));   // 共通の基準値
             Assert.Equal("105", Workspace.Value(man, "3D010000001926101"));
             Assert.Equal("NI", Workspace.Value(woman, "3D010000001926101"));                              // _NONEXEC=1 は未実施
+        }
+
+        [Fact]
+        public void ReferenceRangesOfCodesShorterThan17Characters()
+        {
+            string file = Path.Combine(Workspace.BinDir, "short-" + System.Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllLines(file, new[] { "基準値", "JLAC10,NAME,MLOW,MHIGH,FLOW,FHIGH,INPUTLOW,INPUTHIGH", "見出し", "ABC,独自項目,1,9,2,8,0,99" });
+            HcItemBasicInfo info = new HcItemBasicInfo("", file);
+            Assert.Equal("99", info.GetInputHigh("ABC"));
+            info.SetNormalized("XYZ", "3", "7");
+            info.SetNormalized("XYZ", "4", "6");
+            Assert.Equal("6", info.GetNormalizedMaleHigh("XYZ"));
         }
 
         [Fact]

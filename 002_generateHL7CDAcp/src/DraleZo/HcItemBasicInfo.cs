@@ -178,6 +178,7 @@ namespace generateHL7CDAcp
                 }
                 catch (Exception e)
                 {
+                    cReader.Close();
                     throw new Exception("健診機関用の基準値項目ファイルの読み込み中にエラーが発生." + e.Message);
                 }
             }
@@ -219,6 +220,7 @@ namespace generateHL7CDAcp
         /// </summary>
         public void SetNormalized(string jlac, string low, string high)
         {
+            jlac = jlac.PadLeft(17, '_');
             DataRow row = hcItemBasicInfoTable.Rows.Find(jlac + "_" + _targetKenshinKikan);
             if (row == null)
             {
@@ -244,6 +246,7 @@ namespace generateHL7CDAcp
         public string GetNormalizedMaleLow(string jlac)
         {
             DataRow row;
+            jlac = jlac.PadLeft(17, '_');
             try
             {
                 row = this.hcItemBasicInfoTable.Rows.Find(jlac + "_" + _targetKenshinKikan);
@@ -279,6 +282,7 @@ namespace generateHL7CDAcp
         public string GetNormalizedMaleHigh(string jlac)
         {
             DataRow row;
+            jlac = jlac.PadLeft(17, '_');
             try
             {
                 row = this.hcItemBasicInfoTable.Rows.Find(jlac + "_" + _targetKenshinKikan);
@@ -314,6 +318,7 @@ namespace generateHL7CDAcp
         public string GetNormalizedFemaleLow(string jlac)
         {
             DataRow row;
+            jlac = jlac.PadLeft(17, '_');
             try
             {
                 row = this.hcItemBasicInfoTable.Rows.Find(jlac + "_" + _targetKenshinKikan);
@@ -349,6 +354,7 @@ namespace generateHL7CDAcp
         public string GetNormalizedFemaleHigh(string jlac)
         {
             DataRow row;
+            jlac = jlac.PadLeft(17, '_');
             try
             {
                 row = this.hcItemBasicInfoTable.Rows.Find(jlac + "_" + _targetKenshinKikan);
@@ -384,6 +390,7 @@ namespace generateHL7CDAcp
         public string GetInputLow(string jlac)
         {
             DataRow row;
+            jlac = jlac.PadLeft(17, '_');
             try
             {
                 row = this.hcItemBasicInfoTable.Rows.Find(jlac + "_" + _targetKenshinKikan);
@@ -419,6 +426,7 @@ namespace generateHL7CDAcp
         public string GetInputHigh(string jlac)
         {
             DataRow row;
+            jlac = jlac.PadLeft(17, '_');
             try
             {
                 row = this.hcItemBasicInfoTable.Rows.Find(jlac + "_" + _targetKenshinKikan);

@@ -58,7 +58,7 @@ namespace HcCSV2XML
                 while (sr1.EndOfStream == false)
                 {
                     rl = sr1.ReadLine();
-                    if (rl[0] != '#')
+                    if (rl.Length > 0 && rl[0] != '#')
                     {
                         string[] readTemp = rl.Split(',');
 

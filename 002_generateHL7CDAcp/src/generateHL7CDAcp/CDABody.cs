@@ -27,8 +27,8 @@ namespace generateHL7CDAcp
             this._currentTargetNode = 
                 this._xmlCDADocument.SelectSingleNode("/hl7:ClinicalDocument/hl7:component", this._xmlManager);
             ResetErrorWarn();
-            if (this._xmlCDADocument.SelectSingleNode
-                ("/hl7:ClinicalDocument/hl7:component/hl7:structuredBody", this._xmlManager) == null)
+            if ((this._structuredNode = this._xmlCDADocument.SelectSingleNode
+                ("/hl7:ClinicalDocument/hl7:component/hl7:structuredBody", this._xmlManager)) == null)
             {
                 HcCDAElement cdaElement = new HcCDAElement(this._currentTargetNode, 
                     this._xmlCDADocument, this._xmlManager, this._nameSpace);

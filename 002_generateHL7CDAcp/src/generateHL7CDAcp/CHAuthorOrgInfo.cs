@@ -30,7 +30,7 @@ namespace generateHL7CDAcp
         public string GetName() { return (_name); }
         public string GetTelno(bool prefix)
         {
-            if (prefix) { return (_telno); }
+            if (prefix || string.IsNullOrEmpty(_telno)) { return (_telno); }
             return _telno.Substring(4);
         }
         public string GetPostalCode() { return (_postalCode); }

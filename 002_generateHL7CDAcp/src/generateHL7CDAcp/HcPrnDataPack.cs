@@ -171,7 +171,7 @@ namespace generateHL7CDAcp
                     // 著者が見つかったか
                     if ((rw = this._aDataTable.Rows.Find(arrAuthorCode[idx])) != null)
                     {
-                        if ((string)rw[5] == "") flag = false; else flag = true;
+                        if ((string)rw[5] == "") flag = false; else return true;
                     }
                     else flag = false;
                 }
@@ -201,7 +201,7 @@ namespace generateHL7CDAcp
                     // 著者が見つかったか
                     if ((rw = this._aDataTable.Rows.Find(arrAuthorCode[idx])) != null)
                     {
-                        if ((string)rw[5] == "") flag = false; else flag = true;
+                        if ((string)rw[5] == "") flag = false; else return true;
                     }
                     else flag = false;
                 }

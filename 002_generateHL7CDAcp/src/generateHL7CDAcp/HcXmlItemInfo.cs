@@ -24,7 +24,7 @@ namespace generateHL7CDAcp
 
             string[] readTemp;
             StreamReader sr1;
-            string rl;
+            string rl = null;
             int colJob1 = 0;
             int colJob2 = 0;
             DataColumn dc;
@@ -37,11 +37,11 @@ namespace generateHL7CDAcp
             try
             {
                 sr1 = new StreamReader(fullName, System.Text.Encoding.Default);
-                rl = sr1.ReadLine();
-                readFieldJob1 = rl.Split(',');
-                colJob1 = 0;
                 try
                 {
+                    rl = sr1.ReadLine();
+                    readFieldJob1 = rl.Split(',');
+                    colJob1 = 0;
                     rl = sr1.ReadLine();
                     readFieldJob1 = rl.Split(',');
                     rl = sr1.ReadLine();
@@ -87,7 +87,7 @@ namespace generateHL7CDAcp
                 }
                 catch (Exception e)
                 {
-                    throw new Exception("HcXmlItemInfo.HcXmlItemInfo(*)  エラー" + colJob1.ToString() + ":" + colJob2.ToString() + rl.ToString() + e.Message);
+                    throw new Exception("HcXmlItemInfo.HcXmlItemInfo(*)  エラー" + colJob1.ToString() + ":" + colJob2.ToString() + rl + e.Message);
                 }
                 finally
                 {
@@ -106,10 +106,10 @@ namespace generateHL7CDAcp
             {
                 sr1 = new StreamReader(fullName, System.Text.Encoding.Default);
 
-                rl = sr1.ReadLine();
-                readFieldJob3 = rl.Split(',');
                 try
                 {
+                    rl = sr1.ReadLine();
+                    readFieldJob3 = rl.Split(',');
                     rl = sr1.ReadLine();
                     readFieldJob2 = rl.Split(',');
                     rl = sr1.ReadLine();
@@ -119,7 +119,7 @@ namespace generateHL7CDAcp
                     int dpdt17Pos = 0;
                     for (tempRow = 0; tempRow < readFieldJob2.Length; tempRow++)
                     {
-                        if (readFieldJob1[tempRow] != readFieldJob2[tempRow])
+                        if (readFieldJob1.Length != readFieldJob2.Length || readFieldJob1[tempRow] != readFieldJob2[tempRow])
                         {
                             throw new Exception(fileName + "とXMLhc18tab.csvとでフィールド構成が異なるので処理できない.");
                         }

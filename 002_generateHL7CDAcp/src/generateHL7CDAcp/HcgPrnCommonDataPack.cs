@@ -624,8 +624,11 @@ namespace generateHL7CDAcp
             try
             {
                 // Parseの場合はFalseならExceptionが投げられるので使用しない
-                DateTime.TryParse(_aCHServiceInfo.GetServiceDate(), System.Globalization.DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out aDateTime);
-                return 0;
+                if (DateTime.TryParseExact(_aCHServiceInfo.GetServiceDate(), "yyyyMMdd", System.Globalization.DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out aDateTime))
+                {
+                    return 0;
+                }
+                throw new FormatException();
             }
             catch
             {
@@ -1171,8 +1174,11 @@ namespace generateHL7CDAcp
             try
             {
                 // Parseの場合はFalseならExceptionが投げられるので使用しない
-                DateTime.TryParse(bef, System.Globalization.DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out aDateTime);
-                return 0;
+                if (DateTime.TryParseExact(bef, "yyyyMMdd", System.Globalization.DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out aDateTime))
+                {
+                    return 0;
+                }
+                throw new FormatException();
             }
             catch
             {

@@ -166,6 +166,10 @@ public class CDATemplate
                 {
                     throw new Exception("CDATemplate.LoadCDATemplate() エラー(1) " + e.Message);
                 }
+                finally
+                {
+                    ioStr.Close();
+                }
                 
                 _xmlManager = new XmlNamespaceManager(_xmlCDATemplate.NameTable);
                 try
@@ -215,6 +219,10 @@ public class CDATemplate
             catch (Exception e)
             {
                 throw new Exception ("CDATemplate.LoadCDAHeaderInfo()  エラー: " + _CDAHeaderInfoFilename +" が読めないか形式異常. " + e.Message);
+            }
+            finally
+            {
+                reader.Close();
             }
         }else
         {

@@ -208,7 +208,7 @@ public class HcHgClassification
         }
         if(judgeCh == 0)
         {
-            if(_hdl < 40)
+            if(_hdl > 0 && _hdl < 40)
             {
                 judgeCh = 1;
             }
@@ -455,7 +455,7 @@ public class HcHgClassification
         }
         if(judgeCh == 0)
         {
-            if(_hdl < 40)
+            if(_hdl > 0 && _hdl < 40)
             {
                 judgeCh = 1;
             }
