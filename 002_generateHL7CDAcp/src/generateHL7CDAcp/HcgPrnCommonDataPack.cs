@@ -620,11 +620,10 @@ namespace generateHL7CDAcp
         /// <returns></returns>
         public int CheckServiceDate()
         {
-            DateTime aDateTime;
             try
             {
                 // Parseの場合はFalseならExceptionが投げられるので使用しない
-                if (DateTime.TryParseExact(_aCHServiceInfo.GetServiceDate(), "yyyyMMdd", System.Globalization.DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out aDateTime))
+                if (Checker.DateFormatCheck(_aCHServiceInfo.GetServiceDate()))
                 {
                     return 0;
                 }
@@ -1170,11 +1169,10 @@ namespace generateHL7CDAcp
         public int CheckJushinkenHighDate()
         {
             string bef = _aCHPrnJushinken.GetHighDate();
-            DateTime aDateTime;
             try
             {
                 // Parseの場合はFalseならExceptionが投げられるので使用しない
-                if (DateTime.TryParseExact(bef, "yyyyMMdd", System.Globalization.DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out aDateTime))
+                if (Checker.DateFormatCheck(bef))
                 {
                     return 0;
                 }
