@@ -34,7 +34,7 @@ namespace HcCSV2XML
         private int              _savedFilesCounter;
         private int              _errorFilesCounter;
 
-        private bool             _NagationOutput;
+        private bool             _negationOutput;
         private string           _errorMessage = "";
         private string           _creationDate = "";
         private string           _issueDate = "";
@@ -71,12 +71,12 @@ namespace HcCSV2XML
             _jlacMethodConverter = defTable.GetJlacMethodConvTable();
             _savedFilesCounter = 0;
             _errorFilesCounter = 0;
-            _NagationOutput = false;
+            _negationOutput = false;
         }
 
         public Csv2XmlHandler(string systemEnvDir, string userDataDir, string userDefinitionPath, string userInfoFileName,
                               string userExtraFileName, Csv2xmlDefTable defTable,
-                              CDAErrorLevelManager.OutputLevel eol, bool nagationOutput, bool detailItem2OptionalSection, bool hba1c2OptionalSection)
+                              CDAErrorLevelManager.OutputLevel eol, bool negationOutput, bool detailItem2OptionalSection, bool hba1c2OptionalSection)
         {
             _fileTags   = defTable.GetFileTags();
             _fileKey    = defTable.GetFileKey();
@@ -102,7 +102,7 @@ namespace HcCSV2XML
             _jlacMethodConverter = defTable.GetJlacMethodConvTable();
             _savedFilesCounter = 0;
             _errorFilesCounter = 0;
-            _NagationOutput = nagationOutput;
+            _negationOutput = negationOutput;
         }
 
         public void SetMissingErrorLevel(CDAErrorLevelManager.MissingErrorLogLevel missingErrorLevel) 
@@ -127,7 +127,7 @@ namespace HcCSV2XML
             return _errorMessage;
         }
 
-        public void SetSectoinList(CHSectionInfo.SectionType[] secList)
+        public void SetSectionList(CHSectionInfo.SectionType[] secList)
         {
             for (int k = 0; k < 10; k++)
             {
@@ -394,8 +394,8 @@ namespace HcCSV2XML
                 CDADocument   targetDocument = null;
        
                 bool notError;
-                bool makeCorrectCDA;
-                bool makeObsoleteCDA;
+                bool conversionFailed;
+                bool countedAsOutput;
 
                 line = 1;
 
@@ -413,8 +413,8 @@ namespace HcCSV2XML
                       System.Console.Write(" 件目のファイルを処理します.   ");
                    }
                    notError = false;
-                   makeCorrectCDA = false;
-                   makeObsoleteCDA = false;
+                   conversionFailed = false;
+                   countedAsOutput = false;
 
                    HcPrnDataPack   prnDataPack = null;
 
@@ -431,16 +431,16 @@ namespace HcCSV2XML
                       handler.SetTargetDocument(targetDocument);
 
                       ErrorLogHandler.SetErrorKey1(mdb.GetFieldValue(mdbValues, "KEY1_1"));
-                      ErrorLogHandler.SetErrorKey2( (string)(line.ToString("000000")) );
+                      ErrorLogHandler.SetErrorKey2(line.ToString("000000"));
 
                       // （見出し部関連）３）被保険者保険者番号等の入力
-                      ((HcgPrnCommonDataPack)prnDataPack).SetHoken(
+                      prnDataPack.SetHoken(
                           mdb.GetFieldValue(mdbValues, "受診者保険者番号"),
                           mdb.GetFieldValue(mdbValues, "受診者被保険者記号"),
                           mdb.GetFieldValue(mdbValues, "受診者被保険者番号"));
 
                       // （見出し部関連）１）個人の属性情報等の入力
-                      ((HcgPrnCommonDataPack)prnDataPack).SetDemographics(
+                      prnDataPack.SetDemographics(
                           mdb.GetFieldValue(mdbValues, "受診者郵便番号"),
                           mdb.GetFieldValue(mdbValues, "受診者住所"),
                           mdb.GetFieldValue(mdbValues, "受診者氏名"),
@@ -450,46 +450,46 @@ namespace HcCSV2XML
                       // （見出し部関連）６）該当情報ファイルの作成日時の入力
                       if (_creationDate.Length == 0)
                       {
-                          ((HcgPrnCommonDataPack)prnDataPack).SetFileGenerationDateToday();
+                          prnDataPack.SetFileGenerationDateToday();
                       }
                       else
                       {
-                          ((HcgPrnCommonDataPack)prnDataPack).SetFileGenerationDate(_creationDate);
+                          prnDataPack.SetFileGenerationDate(_creationDate);
                       }
 
                       // （見出し部関連）８）報告書等の作成日時の入力
                       if (_issueDate.Length == 0)
                       {
-                          ((HcgPrnCommonDataPack)prnDataPack).SetDocFormalDateToday();
+                          prnDataPack.SetDocFormalDateToday();
                       }
                       else
                       {
-                          ((HcgPrnCommonDataPack)prnDataPack).SetDocFormalDate(_issueDate);
+                          prnDataPack.SetDocFormalDate(_issueDate);
                       }
 
                       // （見出し部関連）１１）報告書区分の入力
-                      ((HcgPrnCommonDataPack)prnDataPack).SetKubun(houkokuKubun);
+                      prnDataPack.SetKubun(houkokuKubun);
 
                       // （見出し部関連）１２）受診券イベント固有の健診コードの入力
                       if (serviceCode.Length == 0) 
                       {
                           // 健診コードの指定がない場合は "000" とする
                           serviceCode = "000";
-                          ((HcgPrnCommonDataPack)prnDataPack).SetServiceCode(serviceCode);
+                          prnDataPack.SetServiceCode(serviceCode);
                       }
                       else
                       {
-                          ((HcgPrnCommonDataPack)prnDataPack).SetServiceCode(serviceCode);
+                          prnDataPack.SetServiceCode(serviceCode);
                       }
 
                       // データ中に健診プログラム種別があればそれを優先する
                       if (mdb.GetFieldValue(mdbValues, "健診プログラム種別") != "") 
                       {
-                          ((HcgPrnCommonDataPack)prnDataPack).SetServiceCode(mdb.GetFieldValue(mdbValues, "健診プログラム種別"));
+                          prnDataPack.SetServiceCode(mdb.GetFieldValue(mdbValues, "健診プログラム種別"));
                       }
 
                       // （見出し部関連）１３）実施年月日の入力
-                      ((HcgPrnCommonDataPack)prnDataPack).SetServiceDate(
+                      prnDataPack.SetServiceDate(
                           mdb.GetFieldValue(mdbValues, "健診実施年月日"));
 
                       // （見出し部関連）１５）健診実施機関の入力    
@@ -498,7 +498,7 @@ namespace HcCSV2XML
                       // 健診機関番号
                       if (mdb.GetFieldValue(mdbValues, "健診機関番号") != "")
                       {
-                          ((HcgPrnCommonDataPack)prnDataPack).SetOrgInfo(
+                          prnDataPack.SetOrgInfo(
                               mdb.GetFieldValue(mdbValues, "健診機関番号"),
                               mdb.GetFieldValue(mdbValues, "健診機関名称"),
                               mdb.GetFieldValue(mdbValues, "健診機関電話番号"),
@@ -513,7 +513,7 @@ namespace HcCSV2XML
                           {
                               if (handler.GetTemplate().GetDefaultServiceOrgInfo().GetNo().Length > 0)
                               {
-                                  ((HcgPrnCommonDataPack)prnDataPack).SetOrgInfo(
+                                  prnDataPack.SetOrgInfo(
                                      handler.GetTemplate().GetDefaultServiceOrgInfo().GetNo(),
                                      handler.GetTemplate().GetDefaultServiceOrgInfo().GetName(),
                                      handler.GetTemplate().GetDefaultServiceOrgInfo().GetTelno(false),
@@ -537,7 +537,7 @@ namespace HcCSV2XML
                       // ユーザ指定ファイルDefaultOrgInfo.csv内の健診機関のデフォルトが入る
                       if (handler.GetTemplate().GetDefaultAuthorOrgInfo().GetNo() != null && handler.GetTemplate().GetDefaultAuthorOrgInfo().GetNo().Length > 0)
                       {
-                          ((HcgPrnCommonDataPack)prnDataPack).SetAuthorOrgInfo(
+                          prnDataPack.SetAuthorOrgInfo(
                              handler.GetTemplate().GetDefaultAuthorOrgInfo().GetNo(),
                              handler.GetTemplate().GetDefaultAuthorOrgInfo().GetName(),
                              handler.GetTemplate().GetDefaultAuthorOrgInfo().GetTelno(false),
@@ -546,7 +546,7 @@ namespace HcCSV2XML
                       }
 
                       // （見出し部関連）１８）受診券の情報の入力
-                      ((HcgPrnCommonDataPack)prnDataPack).SetJushinken(
+                      prnDataPack.SetJushinken(
                           mdb.GetFieldValue(mdbValues, "受診券有効期限"),
                           mdb.GetFieldValue(mdbValues, "受診券整理番号"));
 
@@ -628,7 +628,7 @@ namespace HcCSV2XML
                        {
                            if (_secList[i] == CHSectionInfo.SectionType.END) break;
 
-                           if ((int)_secList[i] == 0) 
+                           if (_secList[i] == CHSectionInfo.SectionType.TOKUTEI)
                            {
                                if (_checkSection != "") 
                                {                            
@@ -640,7 +640,7 @@ namespace HcCSV2XML
                                        CHSectionInfo.SectionType newSec = ((CHSectionInfo.SectionType)(no - 1));
 
                                        missNum += handler.CheckSectionMandatory(
-                                                  newSec,true, _CDAErrorLevelManager.GetMissingErrorLogLevel(), _NagationOutput);
+                                                  newSec,true, _CDAErrorLevelManager.GetMissingErrorLogLevel(), _negationOutput);
                                    }
                                    else if (no == 9)
                                    {
@@ -649,20 +649,20 @@ namespace HcCSV2XML
                                    else
                                    {
                                        missNum += handler.CheckSectionMandatory(_secList[i], 
-                                                  true, _CDAErrorLevelManager.GetMissingErrorLogLevel(), _NagationOutput);
+                                                  true, _CDAErrorLevelManager.GetMissingErrorLogLevel(), _negationOutput);
 
                                    }
                                }
                                else
                                {
                                    missNum += handler.CheckSectionMandatory(_secList[i], 
-                                              true, _CDAErrorLevelManager.GetMissingErrorLogLevel(), _NagationOutput);
+                                              true, _CDAErrorLevelManager.GetMissingErrorLogLevel(), _negationOutput);
                                }
                            }
                            else 
                            {
                                missNum += handler.CheckSectionMandatory(_secList[i], 
-                                          true, _CDAErrorLevelManager.GetMissingErrorLogLevel(), _NagationOutput);
+                                          true, _CDAErrorLevelManager.GetMissingErrorLogLevel(), _negationOutput);
                            }
                        }
 
@@ -679,26 +679,26 @@ namespace HcCSV2XML
                             targetDocument.IncrementError();
                             _procLogStream.WriteLine(mdb.GetFieldValue(mdbValues, "KEY1_1") + "," + "CDAデータの作成処理でエラーが発生した.");
                         }
-                        makeCorrectCDA = true;
-                        makeObsoleteCDA = false;
+                        conversionFailed = true;
+                        countedAsOutput = false;
                     }
 
                     targetDocument?.GetError();
                     
                     //////////////////////////// 変換ここまで
 
-                    if (! makeCorrectCDA)
+                    if (! conversionFailed)
                     {
                        // save xml file to a file system
                        try
                        {
-                           string outputFileName = "h" + ((HcgPrnCommonDataPack)prnDataPack).GetOrgNo()
+                           string outputFileName = "h" + prnDataPack.GetOrgNo()
                                + System.DateTime.Today.ToString("yyyyMMdd", System.Globalization.DateTimeFormatInfo.InvariantInfo)
                                + "0"
-                               + ((HcgPrnCommonDataPack)prnDataPack).GetJisshiKubun()
+                               + prnDataPack.GetJisshiKubun()
                                + "_"
                                + mdb.GetFieldValue(mdbValues, "KEY1_1")
-                               + "_" + ((HcgPrnCommonDataPack)prnDataPack).GetHokenNo();
+                               + "_" + prnDataPack.GetHokenNo();
 
 
 
@@ -715,33 +715,33 @@ namespace HcCSV2XML
                                    notError = false;
                                    if (_CDAErrorLevelManager.Get() == CDAErrorLevelManager.OutputLevel.AlwaysOutput)
                                    {
-                                        makeObsoleteCDA = true;
+                                        countedAsOutput = true;
                                           _procLogStream.WriteLine(mdb.GetFieldValue(mdbValues, "KEY1_1") + "," + "CDAデータの作成処理でエラーが発生したが保存した" + ",ERROR数=" + targetDocument.GetError().ToString());
                                     }
                                     else
                                     {
-                                       makeObsoleteCDA = false;
+                                       countedAsOutput = false;
                                         _procLogStream.WriteLine(mdb.GetFieldValue(mdbValues, "KEY1_1") + "," + "CDAデータの作成処理でエラーが発生し保存されなかった" + ",ERROR数=" + targetDocument.GetError().ToString());
                                     }
                                }
                                else
                                {
                                    notError = true;
-                                   makeObsoleteCDA = true;
+                                   countedAsOutput = true;
                                    _procLogStream.WriteLine(mdb.GetFieldValue(mdbValues, "KEY1_1") + "," + "変換成功" + ",ERROR数=" + targetDocument.GetError().ToString());
                                }
                            }
                            else
                            {
                                notError = false;
-                               makeObsoleteCDA = false;
+                               countedAsOutput = false;
                            }
 
-                           if (makeObsoleteCDA)
+                           if (countedAsOutput)
                            {
                              _savedFilesCounter += 1;
                            }
-                           if (makeObsoleteCDA && !notError)
+                           if (countedAsOutput && !notError)
                            {
                             _errorFilesCounter += 1;
                            }
@@ -749,14 +749,14 @@ namespace HcCSV2XML
                        catch (Exception e)
                        {
                            notError = false;
-                           makeObsoleteCDA = false;
+                           countedAsOutput = false;
                            System.Console.WriteLine("Csv2XmlHandler.ConvertCSV2XMLs(): " + "エラー(2)：" + e.Message);
                            _procLogStream.WriteLine(mdb.GetFieldValue(mdbValues, "KEY1_1") + "," + "CDAデータの作成処理でエラーが致命的エラーが発生した");
-                            if (makeObsoleteCDA)
+                            if (countedAsOutput)
                             {
                                 _savedFilesCounter += 1;
                             }
-                            if (makeObsoleteCDA && !notError)
+                            if (countedAsOutput && !notError)
                             {
                                _errorFilesCounter += 1;
                             }

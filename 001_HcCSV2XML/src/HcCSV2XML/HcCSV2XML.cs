@@ -50,7 +50,7 @@ namespace HcCSV2XML
 
             bool forceAddSplementSectionOption = false; // 10時間越え採血の場合のHbA1cを追加セクションに強制出力する
             bool addExamineNoReasonOnSupliment = false; // 健診理由なしデータを追加健診に移動させる
-            bool forceHbA1cWhenNoBloodProcessOption = false; // 必須項目の欠落時には未実施データとして自動的に出力する
+            bool negationOutputOption = false; // 必須項目の欠落時には未実施データとして自動的に出力する
 
             try
             {
@@ -111,7 +111,7 @@ namespace HcCSV2XML
                                     {
                                         throw new Exception("-b 出力モードは 1,2,3,5,4のどれかです。与えらえたモードは不正です");
                                     }
-                                    missingErrLevel = ((CDAErrorLevelManager.MissingErrorLogLevel)int.Parse(wmode)); ;
+                                    missingErrLevel = ((CDAErrorLevelManager.MissingErrorLogLevel)int.Parse(wmode));
                                 }
                                 else
                                 {
@@ -258,7 +258,7 @@ namespace HcCSV2XML
                             }
                             if (args[argi] == "-n") // 健診項目記録群にデータがなかった場合に自動的に未実施データとして出力する例外モード
                             {
-                                forceHbA1cWhenNoBloodProcessOption = true;
+                                negationOutputOption = true;
                             }
                             if (args[argi] == "-e")  // システム定義ファイルディレクトリ
                             {
@@ -575,31 +575,31 @@ namespace HcCSV2XML
                             {
                                 sections[numSections++] = CHSectionInfo.SectionType.TOKUTEI;
                             }
-                            if (sectionCodes[numSections] == "2") // 後期高齢
+                            if (sectionCodes[numSections] == "2") // 広域連合
                             {
                                 sections[numSections++] = CHSectionInfo.SectionType.KOUIKI;
                             }
-                            if (sectionCodes[numSections] == "3") // 妊婦
+                            if (sectionCodes[numSections] == "3") // 労働安全衛生法
                             {
                                 sections[numSections++] = CHSectionInfo.SectionType.JIGYOSHA;
                             }
-                            if (sectionCodes[numSections] == "4") // 眼レ
+                            if (sectionCodes[numSections] == "4") // 学校保健法
                             {
                                 sections[numSections++] = CHSectionInfo.SectionType.GAKKO;
                             }
-                            if (sectionCodes[numSections] == "5") // 歯科
+                            if (sectionCodes[numSections] == "5") // 生活機能評価
                             {
                                 sections[numSections++] = CHSectionInfo.SectionType.SEIKATSU;
                             }
-                            if (sectionCodes[numSections] == "6") // 事業主
+                            if (sectionCodes[numSections] == "6") // がん検診
                             {
                                 sections[numSections++] = CHSectionInfo.SectionType.GAN;
                             }
-                            if (sectionCodes[numSections] == "7") // 検康センター
+                            if (sectionCodes[numSections] == "7") // 肝炎検診
                             {
                                 sections[numSections++] = CHSectionInfo.SectionType.KANEN;
                             }
-                            if (sectionCodes[numSections] == "8") // そのほか
+                            if (sectionCodes[numSections] == "8") // 追加項目
                             {
                                 sections[numSections++] = CHSectionInfo.SectionType.TSUIKA;
                             }
@@ -642,8 +642,8 @@ namespace HcCSV2XML
                                 Csv2XmlHandler ch;
                                 try
                                 {
-                                    ch = new Csv2XmlHandler(systemDataPath, outFileDir, userDefinitionDir, systemTable, systemTableExt, ctd, outputLevel, forceHbA1cWhenNoBloodProcessOption, addExamineNoReasonOnSupliment, forceAddSplementSectionOption);
-                                    ch.SetSectoinList(sections);
+                                    ch = new Csv2XmlHandler(systemDataPath, outFileDir, userDefinitionDir, systemTable, systemTableExt, ctd, outputLevel, negationOutputOption, addExamineNoReasonOnSupliment, forceAddSplementSectionOption);
+                                    ch.SetSectionList(sections);
                                     ch.SetCheckSection(valueForceLevel);
                                     ch.SetDateInfo(ffileDay, targetDay);
                                     ch.SetMissingErrorLevel(missingErrLevel);
