@@ -14,8 +14,8 @@ namespace HcCSV2XML
             { 
                 return;
             }
-            string[] readFieldJob1 = null;
-            string[] readFieldJob2 = null;
+            string[] columnNames = null;
+            string[] labels = null;
 
             StreamReader sr1;
             try
@@ -31,20 +31,20 @@ namespace HcCSV2XML
             {
                 string rl;
                 rl = sr1.ReadLine();
-                readFieldJob1 = rl.Split(',');
+                columnNames = rl.Split(',');
 
                 rl = sr1.ReadLine();
-                readFieldJob1 = rl.Split(',');
+                columnNames = rl.Split(',');
                 rl = sr1.ReadLine();
-                readFieldJob2 = rl.Split(',');
+                labels = rl.Split(',');
 
                 jlacMethodConvTable = new DataTable("jlacMethod");
 
-                for (int colLoop1 = 0; colLoop1 < readFieldJob1.Length; colLoop1++)
+                for (int colLoop1 = 0; colLoop1 < columnNames.Length; colLoop1++)
                 {
                     DataColumn dc = new DataColumn();
                     dc.DataType = System.Type.GetType("System.String");
-                    dc.ColumnName = readFieldJob1[colLoop1];
+                    dc.ColumnName = columnNames[colLoop1];
                     dc.AutoIncrement = false;
                     dc.ReadOnly = false;
                     dc.Unique = false;
@@ -63,10 +63,10 @@ namespace HcCSV2XML
                         string[] readTemp = rl.Split(',');
 
                         DataRow dRow = jlacMethodConvTable.NewRow();
-                        for (int tempRow = 0; tempRow < readFieldJob1.Length; tempRow++)
+                        for (int col = 0; col < columnNames.Length; col++)
                         {
-                            if (tempRow >= readTemp.Length) { dRow[tempRow] = ""; }
-                            else { dRow[tempRow] = readTemp[tempRow]; }
+                            if (col >= readTemp.Length) { dRow[col] = ""; }
+                            else { dRow[col] = readTemp[col]; }
 
                         }
                         this.jlacMethodConvTable.Rows.Add(dRow);

@@ -68,7 +68,7 @@ namespace generateHL7CDAcp
                 // section
                 currentNode = cdaElement.AppendCDABodyElement("section");
                 cdaElement = new HcCDAElement(currentNode,
-                    this._xmlCDADocument, this._xmlManager, this._nameSpace);;
+                    this._xmlCDADocument, this._xmlManager, this._nameSpace);
                 // code
                 if (secName == "")
                 {

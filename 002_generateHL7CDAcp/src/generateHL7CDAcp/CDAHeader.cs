@@ -24,23 +24,22 @@ namespace generateHL7CDAcp
 
         public string GetCDAHeaderData(string name)
         {
-            XmlNode xn1 = this._cdaTemplate.GetCDAHeaderReadPath(name);
-            XmlNode xn2 = this._xmlCDADocument.SelectSingleNode(xn1.Value, this._xmlManager);
-            return (xn2.Value.Trim());
+            XmlNode readPath = this._cdaTemplate.GetCDAHeaderReadPath(name);
+            XmlNode valueNode = this._xmlCDADocument.SelectSingleNode(readPath.Value, this._xmlManager);
+            return (valueNode.Value.Trim());
         }
 
         public bool SetCDAHeaderData(string name, string value)
         {
             if (value.Length == 0)
             {
-                XmlNode xn4 = this._cdaTemplate.GetCDAHeaderRemovePath(name);
-                if (xn4 != null)
+                XmlNode removePath = this._cdaTemplate.GetCDAHeaderRemovePath(name);
+                if (removePath != null)
                 {
                     try
                     {
-                        XmlNode xn5 = this._xmlCDADocument.SelectSingleNode(xn4.Value, this._xmlManager);
-                        XmlNode xn6 = xn5.ParentNode;
-                        xn6.RemoveChild(xn5);
+                        XmlNode removedNode = this._xmlCDADocument.SelectSingleNode(removePath.Value, this._xmlManager);
+                        removedNode.ParentNode.RemoveChild(removedNode);
                     }
                     catch
                     {
@@ -50,10 +49,9 @@ namespace generateHL7CDAcp
                     return(true);
                 }
             }
-            XmlNode xn3 = this._cdaTemplate.GetCDAHeaderReadPath(name);
-            XmlNode xn;
-            xn = this._xmlCDADocument.SelectSingleNode(xn3.Value, this._xmlManager);
-            xn.Value = value.Trim();
+            XmlNode readPath = this._cdaTemplate.GetCDAHeaderReadPath(name);
+            XmlNode valueNode = this._xmlCDADocument.SelectSingleNode(readPath.Value, this._xmlManager);
+            valueNode.Value = value.Trim();
             return (true);
         }
 

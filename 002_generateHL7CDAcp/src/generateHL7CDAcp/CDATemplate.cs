@@ -4,8 +4,6 @@ using System.IO;
 using System.Collections;
 using System.Text;
 
-using generateHL7CDAcp;
-
 namespace generateHL7CDAcp
 {
 public class CDATemplate
@@ -141,7 +139,9 @@ public class CDATemplate
         {
             throw new Exception("CDATemplate.GetCDAHeaderWritePath() エラー " + e.Message);
         }
-    }    private bool LoadCDATemplate(StreamReader ioStr)
+    }
+
+    private bool LoadCDATemplate(StreamReader ioStr)
     {
         if(ioStr != null)
         {

@@ -70,7 +70,7 @@ namespace generateHL7CDAcp
         /// 負担額を戻します(未設定の場合null)
         /// </summary>
         /// <returns></returns> 
-        public string GeAmount()
+        public string GetAmount()
         {
             return _amount;
         }

@@ -193,17 +193,16 @@ namespace generateHL7CDAcp
         /// そのままの記述方法だと、同じ検査項目について複数の検査項目基準値がcsvに書かれていることになって不適切になることがある。
         /// そこでそれを健診機関対応に正規化する作業をするためのメソッド。
         /// </summary>
-        private void AddNoemalized(string jlac, string low, string high, string kenshinNo)
+        private void AddNormalized(string jlac, string low, string high, string kenshinNo)
         {
             DataRow row = hcItemBasicInfoTable.NewRow();
             if (jlac.Length < 17)
             {
                 jlac = jlac.PadLeft(17, '_');
             }
-            string n = "";
             for (int i = 0; i < _fieldCount; i++)
             {
-                row[i] = n;
+                row[i] = "";
             }
             row["JLAC10"] = jlac + "_" + kenshinNo.PadLeft(17, 'X');
             row["MLOW"] = low;
@@ -234,7 +233,7 @@ namespace generateHL7CDAcp
                 row["FHIGH"] = high;
             }
             else
-                AddNoemalized(jlac, low, high, _targetKenshinKikan);
+                AddNormalized(jlac, low, high, _targetKenshinKikan);
         }
 
 

@@ -38,12 +38,12 @@ namespace generateHL7CDAcp
                 {
                     if ((rw = _aDataTable.Rows.Find(arrAuthorCode[idx])) != null)
                     {
-                        rw[5] = val;
+                        rw[(int)DataTableColumnIndex.AUTHOR] = val;
                     }
                     else
                     {
                         this.AddItem(arrAuthorCode[idx], "");
-                        if ((rw = _aDataTable.Rows.Find(arrAuthorCode[idx])) != null) rw[5] = val;
+                        if ((rw = _aDataTable.Rows.Find(arrAuthorCode[idx])) != null) rw[(int)DataTableColumnIndex.AUTHOR] = val;
                     }
                 }
             }
@@ -61,7 +61,7 @@ namespace generateHL7CDAcp
             if ((rw = this._aDataTable.Rows.Find(cd1)) != null)
             {
                 // 入力されているかチェック
-                if (((string)rw[3]).Trim() != "") return true; else return false;
+                if (((string)rw[(int)DataTableColumnIndex.VALUE]).Trim() != "") return true; else return false;
             }
 
             return false;
@@ -78,7 +78,7 @@ namespace generateHL7CDAcp
             if ((rw = this._aDataTable.Rows.Find(cd1)) != null)
             {
                 // 入力されているかチェック
-                string value1 = ((string)rw[3]).Trim();
+                string value1 = ((string)rw[(int)DataTableColumnIndex.VALUE]).Trim();
                 if (value1 != "")
                 {
                     if (value1 == "1" || value1 == "2") return true; else return false;
@@ -115,7 +115,7 @@ namespace generateHL7CDAcp
 
             try
             {
-                chkVal = int.Parse((string)rw[3]);
+                chkVal = int.Parse((string)rw[(int)DataTableColumnIndex.VALUE]);
                 critVal = int.Parse(dimStr);
             }
             catch
@@ -145,7 +145,7 @@ namespace generateHL7CDAcp
         public string GetValidValue(string jlac)
         {
             DataRow rw;
-            if ((rw = GetStoredRow(jlac)) != null) return (string)rw[3];
+            if ((rw = GetStoredRow(jlac)) != null) return (string)rw[(int)DataTableColumnIndex.VALUE];
             return ("");
         }
         public bool CheckValidExisted(string jlac)
@@ -155,7 +155,7 @@ namespace generateHL7CDAcp
             // value check
             if ((rw = GetStoredRow(jlac)) != null)
             {
-                if ((string)rw[3] == "" || (string)rw[3] == "未実施" || (string)rw[3] == "測定不能") flag = false; else flag = true;
+                if ((string)rw[(int)DataTableColumnIndex.VALUE] == "" || (string)rw[(int)DataTableColumnIndex.VALUE] == "未実施" || (string)rw[(int)DataTableColumnIndex.VALUE] == "測定不能") flag = false; else flag = true;
             }
             else flag = false;
             // author check
@@ -171,7 +171,7 @@ namespace generateHL7CDAcp
                     // 著者が見つかったか
                     if ((rw = this._aDataTable.Rows.Find(arrAuthorCode[idx])) != null)
                     {
-                        if ((string)rw[5] == "") flag = false; else return true;
+                        if ((string)rw[(int)DataTableColumnIndex.AUTHOR] == "") flag = false; else return true;
                     }
                     else flag = false;
                 }
@@ -185,7 +185,7 @@ namespace generateHL7CDAcp
             // value check
             if ((rw = GetStoredRow(jlac)) != null)
             {
-                if ((string)rw[3] == "") flag = false; else flag = true;
+                if ((string)rw[(int)DataTableColumnIndex.VALUE] == "") flag = false; else flag = true;
             }
             else flag = false;
             // author check
@@ -201,7 +201,7 @@ namespace generateHL7CDAcp
                     // 著者が見つかったか
                     if ((rw = this._aDataTable.Rows.Find(arrAuthorCode[idx])) != null)
                     {
-                        if ((string)rw[5] == "") flag = false; else return true;
+                        if ((string)rw[(int)DataTableColumnIndex.AUTHOR] == "") flag = false; else return true;
                     }
                     else flag = false;
                 }
@@ -218,9 +218,9 @@ namespace generateHL7CDAcp
                 // １項目の情報取得
                 if ((rw = this._aDataTable.Rows.Find(jlacCode)) != null)
                 {
-                    if ((string)rw[3] == "" || (string)rw[3] == "未実施")
+                    if ((string)rw[(int)DataTableColumnIndex.VALUE] == "" || (string)rw[(int)DataTableColumnIndex.VALUE] == "未実施")
                     {
-                        rw[3] = val;
+                        rw[(int)DataTableColumnIndex.VALUE] = val;
                         return true;
                     }
                     else return (false);
@@ -235,7 +235,7 @@ namespace generateHL7CDAcp
                 rw = this._aDataTable.NewRow();
                 rw[0] = rwInfo[_aDataTableColumnName[0]];
                 rw[1] = rwInfo[_aDataTableColumnName[1]];
-                rw[2] = jlacCode;
+                rw[(int)DataTableColumnIndex.XMLITEM_17CODE] = jlacCode;
 
                 // 比較方法ラベルを算出
                 string tmp_case10 = "0";
@@ -244,7 +244,7 @@ namespace generateHL7CDAcp
                 if ((string)rwInfo["XMLITEM_CASE08"] != "0") tmp_case10 = (string)rwInfo["XMLITEM_CASE08"];
                 if ((string)rwInfo["XMLITEM_CASE09"] != "0") tmp_case10 = (string)rwInfo["XMLITEM_CASE09"];
                 if ((string)rwInfo["XMLITEM_CASE10"] != "0") tmp_case10 = (string)rwInfo["XMLITEM_CASE10"];
-                rw[6] = string.Concat(
+                rw[(int)DataTableColumnIndex.SECTION] = string.Concat(
                               (string)rwInfo["XMLITEM_CASE01"],
                               (string)rwInfo["XMLITEM_CASE02"],
                               (string)rwInfo["XMLITEM_CASE03"],
@@ -255,9 +255,9 @@ namespace generateHL7CDAcp
                               (string)rwInfo["XMLITEM_CASE12"]);
 
                 // needed reasons code for author id generation
-                rw[5] = "";
+                rw[(int)DataTableColumnIndex.AUTHOR] = "";
 
-                rw[3] = val;
+                rw[(int)DataTableColumnIndex.VALUE] = val;
                 this._aDataTable.Rows.Add(rw);
             }
 

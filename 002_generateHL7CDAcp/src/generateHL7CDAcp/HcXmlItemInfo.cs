@@ -18,19 +18,19 @@ namespace generateHL7CDAcp
             string fileName = infoFileName;
 
             string fullName = path + @"\" + fileName;
-            string[] readFieldJob1 = null;
-            string[] readFieldJob2 = null;
-            string[] readFieldJob3 = null;
+            string[] columnNames = null;
+            string[] extColumnNames = null;
+            string[] extLabels = null;
 
             string[] readTemp;
             StreamReader sr1;
             string rl = null;
-            int colJob1 = 0;
-            int colJob2 = 0;
+            int columnCount = 0;
+            int rowColumnCount = 0;
             DataColumn dc;
             DataRow dRow;
             int keyPos = 0;
-            int tempRow;
+            int col;
             DataColumn[] keyColumn;
             int colLoop1;
 
@@ -40,23 +40,23 @@ namespace generateHL7CDAcp
                 try
                 {
                     rl = sr1.ReadLine();
-                    readFieldJob1 = rl.Split(',');
-                    colJob1 = 0;
+                    columnNames = rl.Split(',');
+                    columnCount = 0;
                     rl = sr1.ReadLine();
-                    readFieldJob1 = rl.Split(',');
+                    columnNames = rl.Split(',');
                     rl = sr1.ReadLine();
-                    readFieldJob2 = rl.Split(',');
+                    extColumnNames = rl.Split(',');
 
                     this.hcItemInfoTable = new DataTable("xmlItemInfo");
                     keyPos = 0;
-                    colJob1 = readFieldJob1.Length;
+                    columnCount = columnNames.Length;
 
-                    for (colLoop1 = 0; colLoop1 < readFieldJob1.Length; colLoop1++)
+                    for (colLoop1 = 0; colLoop1 < columnNames.Length; colLoop1++)
                     {
                         dc = new DataColumn();
                         dc.DataType = System.Type.GetType("System.String");
-                        dc.ColumnName = readFieldJob1[colLoop1];
-                        if (readFieldJob1[colLoop1] == "XMLITEM_17CODE") { keyPos = colLoop1; }
+                        dc.ColumnName = columnNames[colLoop1];
+                        if (columnNames[colLoop1] == "XMLITEM_17CODE") { keyPos = colLoop1; }
                         dc.AutoIncrement = false;
                         dc.ReadOnly = false;
                         dc.Unique = false;
@@ -70,16 +70,16 @@ namespace generateHL7CDAcp
                     {
                         rl = sr1.ReadLine();
                         readTemp = rl.Split(',');
-                        colJob2 = readTemp.Length;
+                        rowColumnCount = readTemp.Length;
                         if (readTemp[keyPos].Length < 17 || readTemp[keyPos].Length > 17)
                         {
                             throw new Exception(fileName + "にコード長が１７桁未満または17桁以上の検査コードが存在したので終了(" + readTemp[keyPos] + ")");
 
                         }
                         dRow = this.hcItemInfoTable.NewRow();
-                        for (tempRow = 0; tempRow < readTemp.Length; tempRow++)
+                        for (col = 0; col < readTemp.Length; col++)
                         {
-                            dRow[tempRow] = readTemp[tempRow];
+                            dRow[col] = readTemp[col];
                             
                         }
                         this.hcItemInfoTable.Rows.Add(dRow);
@@ -87,7 +87,7 @@ namespace generateHL7CDAcp
                 }
                 catch (Exception e)
                 {
-                    throw new Exception("HcXmlItemInfo.HcXmlItemInfo(*)  エラー" + colJob1.ToString() + ":" + colJob2.ToString() + rl + e.Message);
+                    throw new Exception("HcXmlItemInfo.HcXmlItemInfo(*)  エラー" + columnCount.ToString() + ":" + rowColumnCount.ToString() + rl + e.Message);
                 }
                 finally
                 {
@@ -109,33 +109,33 @@ namespace generateHL7CDAcp
                 try
                 {
                     rl = sr1.ReadLine();
-                    readFieldJob3 = rl.Split(',');
+                    extLabels = rl.Split(',');
                     rl = sr1.ReadLine();
-                    readFieldJob2 = rl.Split(',');
+                    extColumnNames = rl.Split(',');
                     rl = sr1.ReadLine();
-                    readFieldJob3 = rl.Split(',');
-                    int oryg17Pos = 0;
-                    int relq17Pos = 0;
-                    int dpdt17Pos = 0;
-                    for (tempRow = 0; tempRow < readFieldJob2.Length; tempRow++)
+                    extLabels = rl.Split(',');
+                    int code17Pos = 0;
+                    int authorItem17Pos = 0;
+                    int depend17Pos = 0;
+                    for (col = 0; col < extColumnNames.Length; col++)
                     {
-                        if (readFieldJob1.Length != readFieldJob2.Length || readFieldJob1[tempRow] != readFieldJob2[tempRow])
+                        if (columnNames.Length != extColumnNames.Length || columnNames[col] != extColumnNames[col])
                         {
                             throw new Exception(fileName + "とXMLhc18tab.csvとでフィールド構成が異なるので処理できない.");
                         }
                         else
                         {
-                            if (readFieldJob1[tempRow] == "XMLITEM_17CODE")
+                            if (columnNames[col] == "XMLITEM_17CODE")
                             {
-                                oryg17Pos = tempRow;
+                                code17Pos = col;
                             }
-                            if (readFieldJob1[tempRow] == "XMLITEM_AUTHORITEM")
+                            if (columnNames[col] == "XMLITEM_AUTHORITEM")
                             {
-                                relq17Pos = tempRow;
+                                authorItem17Pos = col;
                             }
-                            if (readFieldJob1[tempRow] == "XMLITEM_DEPEND")
+                            if (columnNames[col] == "XMLITEM_DEPEND")
                             {
-                                dpdt17Pos = tempRow;
+                                depend17Pos = col;
                             }
                         }
                     }
@@ -144,37 +144,37 @@ namespace generateHL7CDAcp
                     {
                         rl = sr1.ReadLine();
                         readTemp = rl.Split(',');
-                        if (readTemp[oryg17Pos].Length < 17 && readTemp[oryg17Pos].Length > 0)
+                        if (readTemp[code17Pos].Length < 17 && readTemp[code17Pos].Length > 0)
                         {
-                            readTemp[oryg17Pos] = readTemp[oryg17Pos].PadLeft(17, '_');
+                            readTemp[code17Pos] = readTemp[code17Pos].PadLeft(17, '_');
                         }
-                        else if (readTemp[oryg17Pos].Length > 17)
+                        else if (readTemp[code17Pos].Length > 17)
                         {
-                            throw new Exception(fileName + "にコード長が１７桁を超える検査コードが存在したので終了(" + readTemp[oryg17Pos] + ")");
+                            throw new Exception(fileName + "にコード長が１７桁を超える検査コードが存在したので終了(" + readTemp[code17Pos] + ")");
 
                         }
-                        if (readTemp[relq17Pos].Length < 17 && readTemp[relq17Pos].Length > 0)
+                        if (readTemp[authorItem17Pos].Length < 17 && readTemp[authorItem17Pos].Length > 0)
                         {
-                            readTemp[relq17Pos] = readTemp[relq17Pos].PadLeft(17, '_');
+                            readTemp[authorItem17Pos] = readTemp[authorItem17Pos].PadLeft(17, '_');
                         }
-                        else if (readTemp[relq17Pos].Length > 17)
+                        else if (readTemp[authorItem17Pos].Length > 17)
                         {
-                            throw new Exception(fileName + "にコード長が１７桁を超える検査コードが存在したので終了(" + readTemp[relq17Pos] + ")");
+                            throw new Exception(fileName + "にコード長が１７桁を超える検査コードが存在したので終了(" + readTemp[authorItem17Pos] + ")");
 
                         }
-                        if (readTemp[dpdt17Pos].Length < 17 && readTemp[dpdt17Pos].Length > 0)
+                        if (readTemp[depend17Pos].Length < 17 && readTemp[depend17Pos].Length > 0)
                         {
-                            readTemp[dpdt17Pos] = readTemp[dpdt17Pos].PadLeft(17, '_');
+                            readTemp[depend17Pos] = readTemp[depend17Pos].PadLeft(17, '_');
                         }
-                        else if (readTemp[dpdt17Pos].Length > 17)
+                        else if (readTemp[depend17Pos].Length > 17)
                         {
-                            throw new Exception(fileName + "にコード長が１７桁を超える検査コードが存在したので終了(" + readTemp[dpdt17Pos] + ")");
+                            throw new Exception(fileName + "にコード長が１７桁を超える検査コードが存在したので終了(" + readTemp[depend17Pos] + ")");
 
                         }
                         dRow = this.hcItemInfoTable.NewRow();
-                        for (tempRow = 0; tempRow < readTemp.Length; tempRow++)
+                        for (col = 0; col < readTemp.Length; col++)
                         {
-                            dRow[tempRow] = readTemp[tempRow];
+                            dRow[col] = readTemp[col];
                         }
                         this.hcItemInfoTable.Rows.Add(dRow);
 
@@ -504,11 +504,7 @@ namespace generateHL7CDAcp
                 DataRow drow = this.hcItemInfoTable.Rows.Find(jlac);
                 if (drow != null)
                 {
-                    string drl;
-                    string drl1;
-                    drl = (string)drow["XMLITEM_BATREL"];
-                    drl1 = drl.Substring(0, 4);
-                    return drl1;
+                    return ((string)drow["XMLITEM_BATREL"]).Substring(0, 4);
                 }
                 return null;
             }
